@@ -12,8 +12,8 @@ namespace MauiHost;
 
 public class HeadlessHost
 {
-    readonly HostSynchronizationContext _context = new();
-    readonly MauiContext _mauiContext;
+    private readonly HostSynchronizationContext _context = new();
+    private readonly MauiContext _mauiContext;
 
     /// <summary>Each dialog shown, as "title: message".</summary>
     public List<string> Dialogs { get; } = [];
@@ -52,10 +52,10 @@ public class HeadlessHost
     }
 
     // With no platform the Shell does not build the page of the current tab, so the stand-in does.
-    void ShowCurrentPage() => GiveHandler(Shell.CurrentPage
+    private void ShowCurrentPage() => GiveHandler(Shell.CurrentPage
         ?? ((IShellContentController)Shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent());
 
-    void GiveHandler(VisualElement element)
+    private void GiveHandler(VisualElement element)
     {
         if (element.Handler is not null)
             return;

@@ -7,7 +7,7 @@ using Microsoft.Maui.Storage;
 
 namespace MauiHost;
 
-class HostFileSystem(string appDataDirectory) : IFileSystem
+internal class HostFileSystem(string appDataDirectory) : IFileSystem
 {
     public string AppDataDirectory => appDataDirectory;
     public string CacheDirectory => appDataDirectory;
@@ -16,7 +16,7 @@ class HostFileSystem(string appDataDirectory) : IFileSystem
 }
 
 // No UI thread here: each action runs at once on the caller's thread.
-class HostDispatcher : IDispatcher, IDispatcherProvider
+internal class HostDispatcher : IDispatcher, IDispatcherProvider
 {
     public bool IsDispatchRequired => false;
     public bool Dispatch(Action action) { action(); return true; }
@@ -25,18 +25,18 @@ class HostDispatcher : IDispatcher, IDispatcherProvider
     public IDispatcher? GetForCurrentThread() => this;
 }
 
-class HostWindowHandler : WindowHandler
+internal class HostWindowHandler : WindowHandler
 {
     protected override object CreatePlatformElement() => new();
 }
 
-class HostViewHandler() : ViewHandler<IView, object>(ViewHandler.ViewMapper)
+internal class HostViewHandler() : ViewHandler<IView, object>(ViewHandler.ViewMapper)
 {
     protected override object CreatePlatformView() => new();
 }
 
 // The window's services: the two dialog keys that MAUI asks for, and the app's services for the rest.
-class HostServices(IServiceProvider appServices, HeadlessHost host) : IKeyedServiceProvider
+internal class HostServices(IServiceProvider appServices, HeadlessHost host) : IKeyedServiceProvider
 {
     public object? GetService(Type serviceType) => appServices.GetService(serviceType);
 
@@ -56,9 +56,9 @@ class HostServices(IServiceProvider appServices, HeadlessHost host) : IKeyedServ
 // Stands for the UI thread's context: it counts the async void handlers and posted callbacks still
 // running, so a caller can wait until the pages have done their work. An exception that escapes one
 // ends the process, as on a device.
-class HostSynchronizationContext : SynchronizationContext
+internal class HostSynchronizationContext : SynchronizationContext
 {
-    int _running;
+    private int _running;
 
     public bool IsIdle => Volatile.Read(ref _running) == 0;
     public override void OperationStarted() => Interlocked.Increment(ref _running);

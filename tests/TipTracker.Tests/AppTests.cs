@@ -8,12 +8,12 @@ namespace TipTracker.Tests;
 
 public class AppTests
 {
-    static readonly DateTime Today = DateTime.Today;
-    static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+    private static readonly DateTime Today = DateTime.Today;
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
     // Starts the app on a fresh app-data folder; seeded entries are saved by a first run, so the
     // second start shows them as a returning user would see them.
-    static HeadlessHost Start(params TipEntry[] seed)
+    private static HeadlessHost Start(params TipEntry[] seed)
     {
         var folder = Path.Combine(Path.GetTempPath(), "TipTrackerTests", Guid.NewGuid().ToString("N"));
         if (seed.Length > 0)
@@ -29,27 +29,27 @@ public class AppTests
         return host;
     }
 
-    static void Idle(HeadlessHost host) => Assert.True(host.WaitIdle(Wait), "the pages did not finish their work");
+    private static void Idle(HeadlessHost host) => Assert.True(host.WaitIdle(Wait), "the pages did not finish their work");
 
-    static TipEntry Tip(DateTime date, decimal cash, decimal credit) => new() { Date = date, CashTips = cash, CreditTips = credit };
+    private static TipEntry Tip(DateTime date, decimal cash, decimal credit) => new() { Date = date, CashTips = cash, CreditTips = credit };
 
-    static List<T> Find<T>(HeadlessHost host) => host.CurrentPage.GetVisualTreeDescendants().OfType<T>().ToList();
+    private static List<T> Find<T>(HeadlessHost host) => host.CurrentPage.GetVisualTreeDescendants().OfType<T>().ToList();
 
-    static List<string> Labels(HeadlessHost host) => Find<Label>(host).Select(l => l.Text).ToList();
+    private static List<string> Labels(HeadlessHost host) => Find<Label>(host).Select(l => l.Text).ToList();
 
-    static void Click(HeadlessHost host, string text)
+    private static void Click(HeadlessHost host, string text)
     {
         Find<Button>(host).Single(b => b.Text == text).SendClicked();
         Idle(host);
     }
 
-    static void GoTo(HeadlessHost host, string route)
+    private static void GoTo(HeadlessHost host, string route)
     {
         host.Shell.GoToAsync(route).Wait();
         Idle(host);
     }
 
-    static List<TipEntry> History(HeadlessHost host) =>
+    private static List<TipEntry> History(HeadlessHost host) =>
         ((IEnumerable<TipEntry>)Find<CollectionView>(host).Single().ItemsSource).ToList();
 
     [Fact]
