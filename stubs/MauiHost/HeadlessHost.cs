@@ -3,6 +3,7 @@
 // app-data folder and a dispatcher, starts the app from MauiProgram, gives the window and the page
 // shown a handler so that OnAppearing and the dialogs run, answers dialogs from a queue, and draws
 // nothing.
+using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Storage;
@@ -18,9 +19,8 @@ public class HeadlessHost
     /// <summary>Each dialog shown, as "title: message".</summary>
     public List<string> Dialogs { get; } = [];
     /// <summary>The button text that each next dialog answers with; with none, its cancel button.</summary>
-    public Queue<string> Answers { get; } = new();
+    public ConcurrentQueue<string> Answers { get; } = new();
     public MauiApp App { get; }
-    public Window Window { get; }
     public Shell Shell { get; }
     public Page CurrentPage => Shell.CurrentPage;
 
@@ -36,12 +36,12 @@ public class HeadlessHost
 
         App = MauiProgram.CreateMauiApp();
         _mauiContext = new MauiContext(new HostServices(App.Services, this));
-        Window = (Window)App.Services.GetRequiredService<IApplication>().CreateWindow(null);
+        var window = (Window)App.Services.GetRequiredService<IApplication>().CreateWindow(null);
         var windowHandler = new HostWindowHandler();
         windowHandler.SetMauiContext(_mauiContext);
-        Window.Handler = windowHandler;
+        window.Handler = windowHandler;
 
-        Shell = (Shell)Window.Page!;
+        Shell = (Shell)window.Page!;
         GiveHandler(Shell);
         Shell.PropertyChanged += (_, e) =>
         {
