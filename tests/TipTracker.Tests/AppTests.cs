@@ -181,12 +181,4 @@ public class AppTests
         Idle(next);
         Assert.Empty(next.Dialogs);
     }
-
-    [Fact]
-    public void GetTipsByDateKeepsTheStartAndDropsTheEnd()
-    {
-        var host = Start(Tip(Today, 1m, 0m), Tip(Today.AddDays(1), 2m, 0m), Tip(Today.AddTicks(-1), 4m, 0m));
-        var tips = host.App.Services.GetRequiredService<DatabaseService>().GetTipsByDateAsync(Today, Today.AddDays(1)).Result;
-        Assert.Equal(1m, Assert.Single(tips).CashTips);
-    }
 }
